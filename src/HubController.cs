@@ -409,7 +409,7 @@ namespace Jalrobex.Gemini
 
         public void ResetWiredEthernet()
         {
-            SendAsync(DeviceId, @"SIPRST", false);
+            SendAsync(DeviceId, @"SIPRST", null, false);
         }
 
         public void PerformWiFiScan()

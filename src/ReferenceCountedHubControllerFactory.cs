@@ -19,7 +19,7 @@ namespace Jalrobex.Gemini
             lock( threadSafety )
             {
                 this.connectionString = connectionString;
-                this.tidGenerator = tidGenerator ?? new CyclicalTransactionIdGenerator( int.MaxValue );
+                this.tidGenerator = tidGenerator ?? new CyclicalTransactionIdGenerator( 99 );
                 referenceCount = 0;
             }
         }

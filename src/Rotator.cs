@@ -100,7 +100,7 @@ namespace Jalrobex.Gemini
         public void BeginRelativeMove( MoveDirection direction )
         {
             // A relative move past either step limit is ignored without sending anything.
-            if( direction == MoveDirection.Right && PositionInSteps >= MaxPositionInSteps )
+            if( direction == MoveDirection.Forward && PositionInSteps >= MaxPositionInSteps )
                 return;
 
             if( direction == MoveDirection.Reverse && PositionInSteps <= 0 )
