@@ -12,7 +12,7 @@ namespace Jalrobex.Gemini.Tests
     /// </summary>
     public class DeviceJobTests : IDisposable
     {
-        private readonly List<IDisposable> standIns = new List<IDisposable>();
+        private readonly List<IDisposable> peers = new List<IDisposable>();
         private readonly List<HubController> hubs = new List<HubController>();
         private readonly HubController hub;
 
@@ -24,14 +24,14 @@ namespace Jalrobex.Gemini.Tests
         public void Dispose()
         {
             hubs.ForEach(h => h.Close());
-            standIns.ForEach(s => s.Dispose());
+            peers.ForEach(s => s.Dispose());
         }
 
         private int StartStandIn(string firmware)
         {
             var standIn = new HubStandIn(0, firmware);
             standIn.Start();
-            standIns.Add(standIn);
+            peers.Add(standIn);
             return standIn.Port;
         }
 
@@ -135,20 +135,13 @@ namespace Jalrobex.Gemini.Tests
             var refused = Assert.Throws<InvalidOperationException>(() => hub.AdvanceScanBuffer());
             Assert.Equal(@"No more networks", refused.Message);
 
+            // Peers are closed after the hubs, in Dispose.
             var silentPeer = new TcpListener(IPAddress.Loopback, 0);
             silentPeer.Start();
-            try
-            {
-                var silent = Connect(((IPEndPoint)silentPeer.LocalEndpoint).Port);
-                using (silentPeer.AcceptTcpClient())
-                {
-                    Assert.Throws<TimeoutException>(() => silent.GetConfiguration());
-                }
-            }
-            finally
-            {
-                silentPeer.Stop();
-            }
+            peers.Add(silentPeer);
+            var silent = Connect(((IPEndPoint)silentPeer.LocalEndpoint).Port);
+            peers.Add(silentPeer.AcceptTcpClient());
+            Assert.Throws<TimeoutException>(() => silent.GetConfiguration());
         }
 
         [Fact]
