@@ -188,9 +188,8 @@ namespace Jalrobex.Gemini
                 case @"GETWIP":
                     LastWiFiIPSettings = PropertyBinder.BindProperties<WiFiIPSettings>(transaction.Response);
                     break;
-                // Every other hub verb is bound as a serial number reply, so a hub command added
-                // to this class needs its own case here.
-                default:
+                // Only the GETSER reply carries the serial number; other replies leave the caches.
+                case @"GETSER":
                     _SerialNumber = PropertyBinder.BindProperties<SerialNumberResponse>(transaction.Response).SerialNumber;
                     break;
             }

@@ -32,12 +32,13 @@ namespace Jalrobex.Gemini
             lock( threadSafety )
             {
                 // Creation and Open happen under the lock, so concurrent first callers share one
-                // connection.
+                // connection; a controller that failed to open is not kept.
                 if( controller == null )
                 {
                     var channel = CreateCommunicationChannel( connectionString );
-                    controller = new HubController( channel, tidGenerator );
-                    controller.Open();
+                    var opened = new HubController( channel, tidGenerator );
+                    opened.Open();
+                    controller = opened;
                 }
 
                 referenceCount++;

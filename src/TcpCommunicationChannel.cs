@@ -121,6 +121,13 @@ namespace Jalrobex.Gemini
                     rsp = new ReceiveStateObject();         // Don't leave old bytes around
                     rsp.rxSocket = Socket;
                 }
+                else
+                {
+                    // The hub closed the connection: no receive follows, and the shut down socket
+                    // is no longer Connected, so the next Send opens a new connection.
+                    IsOpen = false;
+                    rsp.rxSocket.Shutdown( SocketShutdown.Both );
+                }
             }
             catch( SocketException aex )
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Sockets;
 using Jalrobex.Gemini.Stubs;
 using Xunit;
 
@@ -44,6 +45,28 @@ namespace Jalrobex.Gemini.Tests
                 Assert.True(manager.HubController.IsOpen);
                 manager.DisconnectAllClients();
                 Assert.Equal(0, manager.ConnectedClientCount);
+            }
+        }
+
+        [Fact]
+        public void ConnectClientRetriedOnceTheHubIsUpOpensIt()
+        {
+            var manager = new ConnectionManager();
+            var client = manager.GetNewClientId();
+            var gone = new HubStandIn(0);
+            gone.Start();
+            var port = gone.Port;
+            gone.Dispose();
+            manager.SetHubConnectionEndpoint(@"127.0.0.1:" + port);
+            Assert.Throws<SocketException>(() => manager.ConnectClient(client));
+
+            using (var standIn = new HubStandIn(port))
+            {
+                standIn.Start();
+                manager.ConnectClient(client);
+                Assert.True(manager.HubController.IsOpen);
+                Assert.Equal(@"1.3.1", manager.HubController.HubConfiguration.FirmwareVersion);
+                manager.DisconnectAllClients();
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Jalrobex.Gemini.Stubs;
 using Xunit;
 
@@ -59,6 +60,8 @@ namespace Jalrobex.Gemini.Tests
         public void SerialNumberNeedsFirmware130()
         {
             Assert.Equal(@"1.3.1", hub.HubConfiguration.FirmwareVersion);
+            Assert.Equal(2041, hub.SerialNumber);
+            hub.PerformWiFiScan();
             Assert.Equal(2041, hub.SerialNumber);
 
             var older = Connect(StartStandIn(@"1.2.9"));
@@ -142,6 +145,27 @@ namespace Jalrobex.Gemini.Tests
             var silent = Connect(((IPEndPoint)silentPeer.LocalEndpoint).Port);
             peers.Add(silentPeer.AcceptTcpClient());
             Assert.Throws<TimeoutException>(() => silent.GetConfiguration());
+        }
+
+        [Fact]
+        public void HubThatGoesAwayAnswersAgainOnTheSamePort()
+        {
+            var gone = new HubStandIn(0);
+            gone.Start();
+            peers.Add(gone);
+            var port = gone.Port;
+            var restarted = Connect(port);
+            restarted.SetLedBrightness(80);
+
+            gone.Dispose();
+            Assert.True(SpinWait.SpinUntil(() => !restarted.IsOpen, 5000));
+            Assert.False(new Rotator(restarted).Connected);
+
+            var back = new HubStandIn(port);
+            back.Start();
+            peers.Add(back);
+            Assert.Equal(50, restarted.HubConfiguration.LedBrightness);
+            Assert.True(restarted.IsOpen);
         }
 
         [Fact]
