@@ -21,11 +21,10 @@ namespace Jalrobex.Gemini
         }
 
         /// <summary>
-        /// This property hides SerialPort.NewLine, so base ReadLine and WriteLine only use "\n"
-        /// when the object is typed as SerialPort; a value assigned through a GeminiSerialPort
-        /// reference is stored here and never reaches the base port.
+        /// This property hides SerialPort.NewLine and forwards to it, so a value assigned through a
+        /// GeminiSerialPort reference is the one that ReadLine and WriteLine use.
         /// </summary>
-        public string NewLine { get; set; }
+        public string NewLine { get => base.NewLine; set => base.NewLine = value; }
 
         /// <summary>
         /// Explicit interface members keep the base SerialPort API untouched while satisfying

@@ -63,9 +63,9 @@ namespace Jalrobex.Gemini
 
         private static KeyValuePair<string, string> CreateKeyValuePair(string record)
         {
-            // The last '=' splits the line, so a key may contain '=' but a value cannot. Example:
-            // "a=b=c" gives key "a=b", value "c".
-            var idx = record.LastIndexOf('=');
+            // The first '=' splits the line, so a value may contain '=' but a key cannot. Example:
+            // "a=b=c" gives key "a", value "b=c".
+            var idx = record.IndexOf('=');
             var len = record.Length;
             // Also catches a line with no '=': idx is -1, so the test is len < 1, and the idx < 0
             // check below handles non-empty lines.

@@ -104,7 +104,7 @@ namespace Jalrobex.Gemini
 
             private static KeyValuePair<string, string> CreateKeyValuePair(string record)
             {
-                var idx = record.LastIndexOf('=');
+                var idx = record.IndexOf('=');
                 var len = record.Length;
                 if (len - idx - 1 < 1)
                 {

@@ -88,5 +88,13 @@ namespace Jalrobex.Gemini.Tests
             Assert.Throws<Exception>(() => foreign.Open());
             Assert.False(foreignPort.Open);
         }
+
+        [Fact]
+        public void NewLineSetOnGeminiSerialPortFramesThePortsLines()
+        {
+            var port = new GeminiSerialPort();
+            port.NewLine = "\r\n";
+            Assert.Equal("\r\n", ((SerialPort)port).NewLine);
+        }
     }
 }
