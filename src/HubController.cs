@@ -26,7 +26,7 @@ namespace Jalrobex.Gemini
         internal HubInfo HubInfo;
         internal HubWiFiScan WiFiScan;
         internal WiFiIPSettings LastWiFiIPSettings;
-        internal HubIPSettings LastHubIPSetings;
+        internal HubIPSettings LastHubIPSettings;
 
         private ICommunicationChannel communicationChannel;
         /// <summary>
@@ -82,12 +82,12 @@ namespace Jalrobex.Gemini
         {
             get
             {
-                if (LastHubIPSetings == null ||
-                    LastHubIPSetings.IsOlderThan(ipConfigTimeToLive))
+                if (LastHubIPSettings == null ||
+                    LastHubIPSettings.IsOlderThan(ipConfigTimeToLive))
                 {
                     GetHubIPConfiguration();
                 }
-                return LastHubIPSetings;
+                return LastHubIPSettings;
             }
         }
 
@@ -183,7 +183,7 @@ namespace Jalrobex.Gemini
                     WiFiScan = PropertyBinder.BindProperties<HubWiFiScan>(transaction.Response);
                     break;
                 case @"GETHIP":
-                    LastHubIPSetings = PropertyBinder.BindProperties<HubIPSettings>(transaction.Response);
+                    LastHubIPSettings = PropertyBinder.BindProperties<HubIPSettings>(transaction.Response);
                     break;
                 case @"GETWIP":
                     LastWiFiIPSettings = PropertyBinder.BindProperties<WiFiIPSettings>(transaction.Response);
