@@ -163,8 +163,7 @@ namespace Jalrobex.Gemini
             // Caches are written before SetCompleted, so a caller released by the completion sees
             // the new values.
             transaction.SetCompleted();
-            DeviceTransaction device;
-            PendingCommands.TryRemove(transaction.TransactionId, out device);
+            PendingCommands.TryRemove(transaction.TransactionId, out _);
         }
 
         private void HandleHubResponse(DeviceTransaction transaction)
@@ -202,10 +201,10 @@ namespace Jalrobex.Gemini
                 // Reads the cached HubInfo without refreshing it; with no configuration yet this
                 // compares against 0.0.0 and reports no support. Example: firmware "1.2.9" gives
                 // false, "1.3.0" gives true.
-                if ((new Version(HubInfo?.FirmwareVersion ?? @"0.0.0") >= new Version(1, 3, 0)))
-                    {
-                        return true;
-                    }
+                if (new Version(HubInfo?.FirmwareVersion ?? @"0.0.0") >= new Version(1, 3, 0))
+                {
+                    return true;
+                }
                 return false;
             }
         }
@@ -375,8 +374,7 @@ namespace Jalrobex.Gemini
             // HandleResponseAvailable can find it.
             if (transaction.Completed || transaction.TimedOut)
             {
-                DeviceTransaction device;
-                PendingCommands.TryRemove(transaction.TransactionId, out device);
+                PendingCommands.TryRemove(transaction.TransactionId, out _);
             }
             return transaction;
         }
@@ -447,12 +445,11 @@ namespace Jalrobex.Gemini
         public void ConfigureWiFi(string serviceSetIdentifier, char securityType, string securityKey, int keyIndex = 1)
         {
             // Length is in UTF-16 characters; the limit is 32.
-            var ssidLen = serviceSetIdentifier?.Length ?? 0;
             if (string.IsNullOrEmpty(serviceSetIdentifier))
             {
                 throw new ArgumentException(@"SSID must not be null or empty", nameof(serviceSetIdentifier));
             }
-            if (ssidLen > 32)
+            if (serviceSetIdentifier.Length > 32)
             {
                 throw new ArgumentException(@"SSID must not be more than 32 characters", nameof(serviceSetIdentifier));
             }
