@@ -129,13 +129,13 @@ namespace Jalrobex.Gemini
                     rsp.rxSocket.Shutdown( SocketShutdown.Both );
                 }
             }
-            catch( SocketException aex )
+            catch( SocketException ex )
             {
-                InternalLogger.LogMessage( aex?.ToString() ?? "", TraceLevel.Error );
+                InternalLogger.LogMessage( ex.ToString(), TraceLevel.Error );
             }
-            catch( ObjectDisposedException aex )
+            catch( ObjectDisposedException ex )
             {
-                InternalLogger.LogMessage( "Receive stopping because the socket was disposed\n" + aex.Message, TraceLevel.Error );
+                InternalLogger.LogMessage( "Receive stopping because the socket was disposed\n" + ex.Message, TraceLevel.Error );
                 Socket = null;
                 IsOpen = false;
             }
@@ -151,7 +151,7 @@ namespace Jalrobex.Gemini
                     }
                     catch(SocketException se)
                     {
-                        InternalLogger.LogMessage("Socket exception when calling BeginReceive(), the socket may be dead.\n" + se?.ToString(), TraceLevel.Error);
+                        InternalLogger.LogMessage("Socket exception when calling BeginReceive(), the socket may be dead.\n" + se, TraceLevel.Error);
                     }
                 }
             }
