@@ -1,6 +1,4 @@
-namespace 
-
-Jalrobex.Gemini
+namespace Jalrobex.Gemini
 {
     /// <summary>
     /// Move direction
