@@ -43,11 +43,11 @@ namespace Jalrobex.Gemini
         internal const string CmdSetTemperatureCompensationCoefficientE = "SETTCC";
         internal const string CmdSetTemperatureCompensationMode = "SETTCM";
         internal const string CmdSetTemperatureCompensationModeAtStartup = "SETTCS";
-        internal const string CmdSetWfiSecurityKey = "WFSECK";
-        internal const string CmdSetWfiSecurityMode = "WFSECM";
-        internal const string CmdSetWfiSsid = "WFSSID";
-        internal const string CmdSetWfiToDefaults = "WRESET";
-        internal const string CmdSetWfiWepKeyIndex = "WFWEPK";
+        internal const string CmdSetWifiSecurityKey = "WFSECK";
+        internal const string CmdSetWifiSecurityMode = "WFSECM";
+        internal const string CmdSetWifiSsid = "WFSSID";
+        internal const string CmdSetWifiToDefaults = "WRESET";
+        internal const string CmdSetWifiWepKeyIndex = "WFWEPK";
         internal const string CmdReset = "RESETH";
         internal const string CmdWiFiScan = "WFSCAN";
         internal const string CmdGetLastLoadedNetwork = "GETNET";
