@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 
 namespace Jalrobex.Gemini
@@ -20,12 +19,7 @@ namespace Jalrobex.Gemini
                     continue;
                 }
                 var key = attribute.KeyName;
-                string value;
-                try
-                {
-                    value = response.RawPayload.GetString(key);
-                }
-                catch (ArgumentException)
+                if (!response.ContainsKey(key))
                 {
                     continue;
                 }
@@ -39,7 +33,7 @@ namespace Jalrobex.Gemini
                 }
                 else
                 {
-                    property.SetValue(record, value);
+                    property.SetValue(record, response.RawPayload.GetString(key));
                 }
             }
             return record;
